@@ -94,20 +94,4 @@ namespace NotifyCommon
             return null;
         }
     }
-
-    /// <summary>
-    /// 目标安装配置
-    /// </summary>
-    public class TargetInstallConfig : ServiceInstallConfig
-    {
-        /// <summary>
-        /// 目标包名
-        /// </summary>
-        public string TargetPackage { get; set; }
-
-        /// <summary>
-        /// 目标平台
-        /// </summary>
-        public string TargetPlatform { get; set; }
-    }
 }
