@@ -56,6 +56,8 @@ namespace Uninstall
             }
             else
             {
+                // The gift button of the confirmation page shows for role B; set before the pages are made.
+                UninstallProgressVm.Instance.IsRoleB = FileHelper.IsRoleDejude();
                 // Page order is confirm, uninstall, completed. NextPage and PreviousPage step
                 // through this list.
                 UninstallProgressVm.Instance.RegisterPage(

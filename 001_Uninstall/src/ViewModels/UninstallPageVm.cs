@@ -6,6 +6,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Uninstall.Pages;
+using Uninstall.Utils;
 using Clipboard = System.Windows.Clipboard;
 
 
@@ -35,7 +36,8 @@ namespace Uninstall.ViewModels
 
         /// <summary>
         /// When IsClosePush is set, both background services are switched off and removed first.
-        /// Failures there are ignored so the uninstall itself still runs.
+        /// Failures there are ignored so the uninstall itself still runs, or, for role b, the reason
+        /// dialog is shown.
         /// </summary>
         public virtual void Uninstall()
         {
@@ -53,7 +55,11 @@ namespace Uninstall.ViewModels
             {
             }
 
-            UninstallProgressVm.Instance.Uninstall();
+            // Role b asks for the reasons first; the dialog uninstalls when they are sent.
+            if (FileHelper.UninstallMsgCollect() == "b")
+                _ = ShowConfigMsgToastAsync();
+            else
+                UninstallProgressVm.Instance.Uninstall();
         }
 
         /// <summary>
