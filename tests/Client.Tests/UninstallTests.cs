@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Uninstall;
 using Uninstall.Configs;
 using Uninstall.Models;
@@ -113,6 +114,15 @@ namespace Client.Tests
             Assert.Equal("/x {P3} /quiet /norestart", File.ReadAllText(msiexecLog).Trim());
             Assert.False(File.Exists(Path.Combine(desktop, AppInfo.Instance.ProductName + ".lnk")));
             Assert.False(Directory.Exists(installLocation));
+        }
+
+        [Fact]
+        public void ProcessHelper_WaitsForCommandThatWritesMuchOutput()
+        {
+            var run = Task.Run(() => ProcessHelper.TryExecute("/bin/sh", "-c \"head -c 1000000 /dev/zero; head -c 1000000 /dev/zero >&2\"", null, true));
+
+            Assert.True(run.Wait(20000));
+            Assert.True(run.Result);
         }
 
         [Fact]

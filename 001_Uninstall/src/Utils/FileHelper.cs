@@ -40,7 +40,8 @@ namespace Uninstall.Utils
                 {
                     Directory.Delete(path, true);
                 }
-                return true;
+                //逐个删除时单个文件的失败不会抛出，以文件夹是否还在为准
+                return !Directory.Exists(path);
             }
             catch { return false; }
         }

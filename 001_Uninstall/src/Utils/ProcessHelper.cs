@@ -64,6 +64,9 @@ namespace Uninstall.Utils
                     actionProcess.Start();
                     if (waitForExit)
                     {
+                        //读走重定向的输出，否则输出写满管道后子进程会阻塞，等待永不结束
+                        actionProcess.BeginOutputReadLine();
+                        actionProcess.BeginErrorReadLine();
                         actionProcess.WaitForExit();
                     }
                 }
@@ -85,10 +88,12 @@ namespace Uninstall.Utils
         {
             try
             {
-                var process = Process.Start(fileName, arguments);
-                if (waitForExit)
+                using (var process = Process.Start(fileName, arguments))
                 {
-                    process.WaitForExit();
+                    if (waitForExit)
+                    {
+                        process.WaitForExit();
+                    }
                 }
                 return true;
             }

@@ -386,7 +386,9 @@ namespace Uninstall.ViewModels
                 };
                 foreach (var action in _uninstallActions)
                 {
-                    action(context);
+                    //某个动作出错（如文件被占用）时继续后面的动作，进度照常完成
+                    try { action(context); }
+                    catch { }
                 }
             });
 
