@@ -141,7 +141,10 @@ namespace NotifyCommon
         {
             var dic = LoadPluginEnvironment();
             dic[key] = value;
-            SavePluginEnvironment(dic);
+            if (!SavePluginEnvironment(dic))
+            {
+                throw new IOException("The plugin env file could not be written.");
+            }
         }
 
         public static bool TrySetEnvValue(string key, string value)
@@ -205,9 +208,14 @@ namespace NotifyCommon
             value = default(T);
             try
             {
+                // A missing or expired entry counts as missing, as does a null reference type,
+                // while a stored default value type (e.g. 0 for int) counts as found.
+                var datafile = Path.Combine(CurrentPluginDirectory, "Data", key + ".json");
+                if (!File.Exists(datafile) || JsonConvert.DeserializeObject<InnerData<T>>(File.ReadAllText(datafile)).IsExpired())
+                {
+                    return false;
+                }
                 value = GetData<T>(key);
-                // A stored default value type (e.g. 0 for int) still counts as found, while a null
-                // reference type counts as missing.
                 return value != null;
             }
             catch

@@ -322,7 +322,9 @@ namespace NotifyCommon
 
             plugEnvDic[key] = value;
 
-            SavePluginEnvironment(plugEnvDic);
+            // A failed write throws, so TrySetEnvValue reports it as false.
+            if (!SavePluginEnvironment(plugEnvDic))
+                throw new IOException("The plugin env file could not be written.");
         }
 
         /// <summary>
@@ -443,10 +445,15 @@ namespace NotifyCommon
         /// <returns></returns>
         public static bool TryGetData<T>(string key, out T value)
         {
-            // A null result counts as not found, which makes GetOrSetData create a new value.
+            // A missing or expired entry, or a null result, counts as not found, which makes
+            // GetOrSetData create a new value; a stored default such as 0 counts as found.
             value = default;
             try
             {
+                var filePath = Path.Combine(DataDir, key + ".json");
+                if (!File.Exists(filePath) || JsonConvert.DeserializeObject<InnerData<T>>(File.ReadAllText(filePath)).IsExpired())
+                    return false;
+
                 value = GetData<T>(key);
                 return value != null;
             }

@@ -378,6 +378,9 @@ namespace NotifyCommon
         /// </summary>
         private static void InitABTest()
         {
+            // Each run rebuilds the map from the current config's tests; a config without tests
+            // leaves it empty.
+            s_r_roleInfos.Clear();
             if (s_data == null ||
                 s_data.ABTestConfig == null ||
                 s_data.ABTestConfig.Length == 0)
@@ -385,8 +388,6 @@ namespace NotifyCommon
                 return;
             }
 
-            // Each run rebuilds the map from the current config's tests.
-            s_r_roleInfos.Clear();
             var random = new Random();
 
             foreach (var item in s_data.ABTestConfig)
@@ -396,10 +397,13 @@ namespace NotifyCommon
                 try
                 {
                     PluginABTestRoleInfo roleInfo = GetABTestRoleInfoFromLocal(item.Name);
-                    // When the saved role is listed as locked, the item is skipped: its file is
-                    // left as it is and no entry is added to the map for this run.
+                    // When the saved role is listed as locked, it is kept whatever the test's
+                    // version: its file is left as it is and the role goes into the map.
                     if (roleInfo != null && item.IsLockedRole(roleInfo.Role))
+                    {
+                        s_r_roleInfos[item.Name] = roleInfo;
                         continue;
+                    }
 
                     // A saved role is kept while its version is not below the test's version, so
                     // raising the test version reassigns every user.
@@ -504,41 +508,46 @@ namespace NotifyCommon
             // The name is set first because every local and server path below depends on it.
             s_name = name;
 
-            if (!IsDownloadedToday())
+            try
             {
-                // A network or parse failure throws out of Init before the date is recorded, so
-                // the next call retries; TryInit turns the failure into false.
-                var version = LoadVersionFromServer();
-                var verisonLocal = LoadVersionFromLocal();
-
-                NotifyContext.Debug($"配置[{name}] 本地版本{verisonLocal} 服务器版本{version}");
-
-                // Downloads when there is no local config or the local version is older, e.g.
-                // local 2 and server 3; a 404 version of 0 never beats a local copy.
-                if (LoadConfigFromLocal() == null ||
-                    verisonLocal < version)
+                if (!IsDownloadedToday())
                 {
-                    NotifyContext.Debug($"配置[{name}]从服务器下载");
+                    // A network or parse failure skips to the local copy below without recording
+                    // the date, so the next call retries; with no local copy Init throws and
+                    // TryInit turns the failure into false.
+                    var version = LoadVersionFromServer();
+                    var verisonLocal = LoadVersionFromLocal();
 
-                    // 读取并保存
-                    s_data = LoadConfigFromServer();
-                    // Saved with the server version, so the next check compares against it.
-                    SaveConfigToLocal(version, s_data);
+                    NotifyContext.Debug($"配置[{name}] 本地版本{verisonLocal} 服务器版本{version}");
 
-                    // Roles are assigned from the fresh config and the method returns, skipping
-                    // the local read below.
-                    InitABTest();
+                    // Downloads when there is no local config or the local version is older, e.g.
+                    // local 2 and server 3; a 404 version of 0 never beats a local copy.
+                    if (LoadConfigFromLocal() == null ||
+                        verisonLocal < version)
+                    {
+                        NotifyContext.Debug($"配置[{name}]从服务器下载");
 
-                    RecordDownloadedToday();
-                    return;
-                }
-                else
-                {
-                    // The local copy is current: mark today as checked and fall through to read
-                    // it.
-                    RecordDownloadedToday();
+                        // 读取并保存
+                        s_data = LoadConfigFromServer();
+                        // Saved with the server version, so the next check compares against it.
+                        SaveConfigToLocal(version, s_data);
+
+                        // Roles are assigned from the fresh config and the method returns, skipping
+                        // the local read below.
+                        InitABTest();
+
+                        RecordDownloadedToday();
+                        return;
+                    }
+                    else
+                    {
+                        // The local copy is current: mark today as checked and fall through to read
+                        // it.
+                        RecordDownloadedToday();
+                    }
                 }
             }
+            catch (Exception) when (File.Exists(GetConfigPath())) { }
 
             NotifyContext.Debug($"配置[{name}]从本地读取");
             // Null when there is no local file, in which case InitABTest does nothing.

@@ -119,6 +119,9 @@ namespace Client.Tests
             Assert.Equal("made", NotifyContext.GetOrSetData("made", TimeSpan.FromHours(1), key => { created++; return "again"; }));
             Assert.Equal(1, created);
 
+            Assert.Equal(7, NotifyContext.GetOrSetData("number", null, key => 7));
+            Assert.Equal(7, NotifyContext.GetData<int>("number"));
+
             Assert.True(NotifyContext.RemoveData("made"));
             Assert.False(NotifyContext.TryGetData<string>("made", out _));
             Assert.True(NotifyContext.RemoveData("never-set"));
@@ -134,6 +137,9 @@ namespace Client.Tests
             Assert.False(NotifyContext.TryGetData<string>("old", out _));
             Assert.Equal("fresh", NotifyContext.GetOrSetData("old", null, key => "fresh"));
             Assert.Equal("fresh", NotifyContext.GetData<string>("old"));
+
+            Assert.True(NotifyContext.TrySetData("oldNumber", 1, TimeSpan.FromSeconds(-1)));
+            Assert.Equal(2, NotifyContext.GetOrSetData("oldNumber", null, key => 2));
         }
 
         [Fact]

@@ -87,30 +87,34 @@ namespace Client.Tests
         [Fact]
         public void TryInitPluginConfig_KeepsRolesUntilTestVersionRisesAndLockedRolesAlways()
         {
-            Serve("roles", 1, Config("", AbTest("Kept", 1, 1, 0) + "," + AbTest("Locked", 1, 1, 0, "A, C")));
+            Serve("roles", 1, Config("", AbTest("Kept", 1, 1, 0) + "," + AbTest("Locked", 1, 0, 1, "B, C")));
             Assert.True(NotifyContext.TryInitPluginConfig("roles"));
             Assert.Equal("A", NotifyContext.GetRole("Kept"));
 
-            Serve("roles", 2, Config("", AbTest("Kept", 1, 0, 1) + "," + AbTest("Locked", 2, 0, 1, "A, C")));
+            Serve("roles", 2, Config("", AbTest("Kept", 1, 0, 1) + "," + AbTest("Locked", 2, 1, 0, "B, C")));
             Assert.True(Recheck("roles"));
             Assert.Equal("A", NotifyContext.GetRole("Kept"));
 
-            Serve("roles", 3, Config("", AbTest("Kept", 2, 0, 1) + "," + AbTest("Locked", 3, 0, 1, "A, C")));
+            Serve("roles", 3, Config("", AbTest("Kept", 2, 0, 1) + "," + AbTest("Locked", 3, 1, 0, "B, C")));
             Assert.True(Recheck("roles"));
             Assert.Equal("B", NotifyContext.GetRole("Kept"));
             var lockedFile = Path.Combine(PluginConfigUtility.ConfigDir, "ABTest", "roles", "Locked");
-            Assert.Contains("\"Role\":\"A\"", File.ReadAllText(lockedFile));
-            Assert.Equal("A", NotifyContext.GetRole("Locked"));
+            Assert.Contains("\"Role\":\"B\"", File.ReadAllText(lockedFile));
+            Assert.Equal("B", NotifyContext.GetRole("Locked"));
         }
 
         [Fact]
-        public void TryInitPluginConfig_NotFoundGivesDefaultsAndUnreachableFails()
+        public void TryInitPluginConfig_NotFoundGivesDefaultsAndUnreachableReadsLocalCopyOrFails()
         {
             Assert.True(NotifyContext.TryInitPluginConfig("absent"));
             Assert.Equal("A", NotifyContext.GetRole("Any"));
             Assert.Null(Title);
 
+            Serve("cached", 1, Config("local"));
+            Assert.True(NotifyContext.TryInitPluginConfig("cached"));
             _server.Dispose();
+            Assert.True(Recheck("cached"));
+            Assert.Equal("local", Title);
             Assert.False(NotifyContext.TryInitPluginConfig("unreachable"));
         }
     }
