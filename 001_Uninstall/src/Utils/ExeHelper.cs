@@ -23,10 +23,10 @@ namespace Uninstall.Utils
             {
                 var exePath = Assembly.GetExecutingAssembly().Location;
                 var appPath = Directory.GetParent(exePath).FullName;
-                var logicald = Directory.GetDirectoryRoot(appPath);
+                var logicalDrive = Directory.GetDirectoryRoot(appPath);
                 var commandLine = $"for /l %i in (1,1,20) do @(rmdir /s /q \"{appPath}\" && exit) & timeout /t 1 > nul";
                 //执行命令，不等待进程退出
-                ProcessHelper.TryExecuteCommand(commandLine, logicald);
+                ProcessHelper.TryExecuteCommand(commandLine, logicalDrive);
             }
             catch { }
         }

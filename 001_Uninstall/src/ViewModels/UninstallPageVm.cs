@@ -68,16 +68,16 @@ namespace Uninstall.ViewModels
         /// </summary>
         async Task<bool> ShowConfigMsgToastAsync()
         {
-            var itemList = await Dialog.Show<UninstallInform>("MainWindow")
+            var result = await Dialog.Show<UninstallInform>("MainWindow")
                 .Initialize<UninstallInfomatVM>(v =>
                 {
                 })
                 .GetResultAsync<bool>();
-            if (itemList)
+            if (result)
             {
                 UninstallProgressVm.Instance.Uninstall();
             }
-            return itemList;
+            return result;
         }
         public virtual void Next()
         {
