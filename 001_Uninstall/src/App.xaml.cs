@@ -83,8 +83,8 @@ namespace Uninstall
                     }
                 }
                 UninstallProgressVm.Instance.RegisterUninstallActions(
-                    new UninstallAction(ProcessKiller.Kill),
-                    new UninstallAction(Uninstaller.Unstall)
+                    ProcessKiller.Kill,
+                    Uninstaller.Unstall
                     );
             }
         }

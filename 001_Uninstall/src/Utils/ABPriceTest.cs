@@ -67,7 +67,7 @@ namespace Uninstall.Utils
                 long stopBytes = 0;
                 //创建缓冲区大小，防止大文件内存溢出。
                 byte[] by = new byte[1024 * 5];
-                int osize = sr.Read(by, 0, (int)by.Length);
+                int osize = sr.Read(by, 0, by.Length);
                 while (osize > 0)
                 {
                     // 叠加下载字节数
@@ -75,7 +75,7 @@ namespace Uninstall.Utils
                     //写入到本地
                     writeStream.Write(by, 0, osize);
                     //执行下载
-                    osize = sr.Read(by, 0, (int)by.Length);
+                    osize = sr.Read(by, 0, by.Length);
                 }
                 //关闭流
                 writeStream.Close();

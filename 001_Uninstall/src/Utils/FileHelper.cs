@@ -198,7 +198,7 @@ namespace Uninstall.Utils
         public static string CreateFileDirectoryIfNeed(string directoryName)
         {
             //创建根文件夹
-            string filePath = GetRootFolder(); ;
+            string filePath = GetRootFolder();
             if (!string.IsNullOrEmpty(directoryName))
             {//创建自己的文件夹
                 filePath = Path.Combine(filePath, directoryName);

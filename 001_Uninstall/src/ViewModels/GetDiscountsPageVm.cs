@@ -52,7 +52,7 @@ namespace Uninstall.ViewModels
             try
             {
                 ABPriceTest.DynamicPriceCludle($"http://feedback.example/NetPowerZip/ABTest/windows_unzip_uninstall_dynamic_price.json?{DateTime.Now:yyyyMMddHHmmss}",
-                   System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), @"NetPowerZIPData\QnyConfig\windows_unzip_uninstall_dynamic_price.json"), string.Empty);
+                   Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), @"NetPowerZIPData\QnyConfig\windows_unzip_uninstall_dynamic_price.json"), string.Empty);
                 var loadDataModel = ABPriceTest.GetLocationPriceDaTa();
                 if (loadDataModel != null)
                 {
@@ -100,7 +100,7 @@ namespace Uninstall.ViewModels
             }
             // Hands off to the installed app with --uninstall-act and exits without uninstalling
             // anything.
-            ProcessHelper.TryRun(exePath, $"--uninstall-act", false);
+            ProcessHelper.TryRun(exePath, "--uninstall-act", false);
             UninstallProgressVm.Instance.Exit();
         }
 

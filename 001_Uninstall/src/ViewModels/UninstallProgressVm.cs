@@ -219,7 +219,7 @@ namespace Uninstall.ViewModels
         /// <summary>
         /// 启动进度条更新功能。
         /// </summary>
-        /// <param name="seconds">进度条到100%的时间长度（单位 □ 秒）。</param>
+        /// <param name="seconds">进度条到100%的时间长度（单位：秒）。</param>
         private void StartProgressTimer(int seconds = 60)
         {
             if (_progressTimer == null)
@@ -231,7 +231,7 @@ namespace Uninstall.ViewModels
                         if (seconds < 1) { seconds = 1; }
                         _progressTimer = new DispatcherTimer();
                         _progressTimer.Interval = TimeSpan.FromMilliseconds((seconds * 1000) / 100);
-                        _progressTimer.Tick += new EventHandler(ProgressTimer_Tick);
+                        _progressTimer.Tick += ProgressTimer_Tick;
                         _progressTimer.IsEnabled = true;
                     }
                 }
@@ -301,7 +301,7 @@ namespace Uninstall.ViewModels
         /// <summary>
         /// 开始卸载进度条的进度。
         /// </summary>
-        /// <param name="seconds">至少完成时间（单位 □ 秒）。</param>
+        /// <param name="seconds">至少完成时间（单位：秒）。</param>
         public void ProgressDo(int seconds = 60)
         {
             InstallProgressValue = 0;
