@@ -30,7 +30,7 @@ namespace NotifyCommon
         /// <summary>
         /// 插件版本
         /// </summary>
-        private static System.Version _pluginVersion;
+        private static Version _pluginVersion;
 
         /// <summary>
         /// 动态引用配置初始化标志
@@ -209,7 +209,7 @@ namespace NotifyCommon
                             // Reads the top-level Version token. A missing token gives null,
                             // Version.Parse then throws, and the catch moves on to the entry
                             // assembly version.
-                            var version = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(packageJsonPath)).SelectToken("Version")?.Value<string>();
+                            var version = JObject.Parse(File.ReadAllText(packageJsonPath)).SelectToken("Version")?.Value<string>();
                             _pluginVersion = Version.Parse(version);
                         }
                     }
