@@ -30,8 +30,7 @@ namespace NotifyCommon
                 FrameworkElement parent = Parent as FrameworkElement; 
                 while (parent != null)
                 {
-					Window window = parent as Window;
-					if (window != null)
+                    if (parent is Window window)
                         return window;
 
                     parent = parent.Parent as FrameworkElement;

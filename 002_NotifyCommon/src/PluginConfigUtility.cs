@@ -284,8 +284,7 @@ namespace NotifyCommon
         /// <returns></returns>
         public static PluginConfigData LoadConfigFromServer()
         {
-            var url = GetConfigServerPath();
-            return DownloadJsonObject<PluginConfigData>(url);           
+            return DownloadJsonObject<PluginConfigData>(GetConfigServerPath());
         }
 
         /// <summary>
@@ -294,8 +293,7 @@ namespace NotifyCommon
         /// <returns></returns>
         public static int LoadVersionFromServer()
         {
-            var url = GetVersionServerPath();
-            return DownloadJsonObject <int>(url);
+            return DownloadJsonObject<int>(GetVersionServerPath());
         }
 
         #endregion
@@ -358,7 +356,7 @@ namespace NotifyCommon
             if (!File.Exists(path))
                 return null;
 
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<PluginABTestRoleInfo>(File.ReadAllText(path));
+            return JsonConvert.DeserializeObject<PluginABTestRoleInfo>(File.ReadAllText(path));
         }
 
         /// <summary>
@@ -369,7 +367,7 @@ namespace NotifyCommon
         private static void SetABTestRoleInfoToLocal(string abName, PluginABTestRoleInfo roleInfo)
         {
             var path = GetABTestPath(abName);
-            var json = Newtonsoft.Json.JsonConvert.SerializeObject(roleInfo);
+            var json = JsonConvert.SerializeObject(roleInfo);
             File.WriteAllText(path, json);
         }
 
